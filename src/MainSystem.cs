@@ -914,7 +914,7 @@ namespace SCFConverter
 				// Each pass pushes the receivers of components in column i one column further
 				// right. The loop stops early after a pass with no changes, and i is left at the
 				// last column reached.
-				for(i=1;i<(_numComponent-count);i++){
+				for(i=1;i<=(_numComponent-count);i++){
 					fin=true;
 					for(j=0;j<_numComponent;j++){
 						k=_scfid[0,j];
@@ -963,9 +963,9 @@ namespace SCFConverter
 
 				for(j=0;j<_numComponent;j++){
 					k=_scfid[0,j];
-					if(_elements[k].X == spacex*i){
-						// The last column is centred vertically: count·30/2, e.g. 4 first-column
-						// components give Y=60.
+					if(i>1 && _elements[k].X == spacex*i){
+						// The last column, when it lies past the first, is centred vertically:
+						// count·30/2, e.g. 4 first-column components give Y=60.
 						_elements[k].Y=count*spacey/2;
 					}
 				}

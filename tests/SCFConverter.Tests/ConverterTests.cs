@@ -217,6 +217,37 @@ namespace SCFConverter.Tests
 			Assert.Equal("(Adder)add1-3 > (O_file)flow.txt-0: ANY, ANY, 0",connection(doc,7));
 		}
 
+		private static string position(XmlDocument aDoc,string aElementName){
+			XmlNode e=aDoc.SelectSingleNode("//CalElement[@ElementName='"+aElementName+"']");
+			return e.Attributes["X"].Value+"/"+e.Attributes["Y"].Value;
+		}
+
+		[Fact]
+		public void ElementsArePlacedByColumnAndRow(){
+			// A chain: every component gets a column of its own.
+			string dir=sampleDir("demo");
+			run(dir,"","demo");
+			XmlDocument doc=load(Path.Combine(dir,"demo.xml"));
+			Assert.Equal("0/15",position(doc,"(I_file)rain.txt-0"));
+			Assert.Equal("120/0",position(doc,"(Lreservoir)res1-1"));
+			Assert.Equal("240/15",position(doc,"(Kinem)river1-2"));
+			Assert.Equal("250/25",position(doc,"(O_file)out1.txt-0"));
+
+			// Two parallel lines: the first column's components get rows of their own.
+			dir=modelDir("parallel",
+				"2 2 0 0 2\n[InputPorts]\n0 I_file a.txt T\n1 I_file b.txt T\n[Components]\n0 Lreservoir 1 resA\n1 Lreservoir 2 resB\n"+
+				"[Iterators]\n[OutputPorts]\n0 O_file 0 outA.txt T\n1 O_file 0 outB.txt T\n[ConditionPorts]\n"+
+				"[ConnectPorts]\nr 0 c 0 rp 0\nr 1 c 1 rp 0\nc 0 sp 0 s 0\nc 1 sp 0 s 1\nz\n",
+				"PMT parallel file\n{\nLreservoir resA 1\n0.002 60\nLreservoir resB 2\n0.003 60\n}\n",
+				"IST parallel file v1\n{\nLreservoir resA 1\n0 100\nLreservoir resB 2\n0 200\n}\n");
+			run(dir,"","parallel");
+			doc=load(Path.Combine(dir,"parallel.xml"));
+			Assert.Equal("0/0",position(doc,"(I_file)a.txt-0"));
+			Assert.Equal("0/60",position(doc,"(I_file)b.txt-0"));
+			Assert.Equal("120/0",position(doc,"(Lreservoir)resA-1"));
+			Assert.Equal("120/30",position(doc,"(Lreservoir)resB-2"));
+		}
+
 		[Fact]
 		public void TwoAnswersThatAreNotTwoValuesStopTheSettingButTheXmlIsWritten(){
 			string dir=modelDir("classes",ClassesDat,ClassesPmt,ClassesIst);
