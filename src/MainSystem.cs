@@ -151,8 +151,8 @@ namespace SCFConverter
 			// [3], so the arrays have room beyond the elements actually created.
 			_scfid     =new int[5,numVariable];
 			_elements  =new CalElement[numVariable];
-			// Room is reserved for two connections per counted part. The connection loop never
-			// checks this bound.
+			// Room is reserved for two connections per counted part. The connection loop grows
+			// the array when a file holds more.
 			_Connection=new Connection[numVariable*2];
 			_numElement=0;
 
@@ -231,7 +231,8 @@ namespace SCFConverter
 				inp.skipWhites();
 				word=inp.readWord();
 				// Iterator entries are read only so the reader can advance past them; nothing is
-				// stored. If this header is missing, the word read here is still consumed.
+				// stored. If this header is missing, the word read here is kept for the output
+				// port section.
 				if(word.Equals("[Iterators]"))
 				{
 					for(j=0;j<numportClass[2];j++){
@@ -250,7 +251,7 @@ namespace SCFConverter
 			//3-出力ポートの情報更新
 			try{
 				inp.skipWhites();
-				word=inp.readWord();
+				if(word.Equals("[Iterators]")) word=inp.readWord();
 				if(word.Equals("[OutputPorts]"))
 				{
 					for(j=0;j<numportClass[4];j++){
@@ -296,6 +297,10 @@ namespace SCFConverter
 			try{
 				inp.skipWhites();
 				word=inp.readWord();
+				// The fourth class's entries, if any, stand before [ConnectPorts] and are skipped.
+				while(!word.Equals("") && !word.Equals("[ConnectPorts]")){
+					word=inp.readWord();
+				}
 				if(word.Equals("[ConnectPorts]"))
 				{
 					string sportname=null;
@@ -365,6 +370,7 @@ namespace SCFConverter
 							break;
 						}
 
+						if(_numConnection==_Connection.Length) Array.Resize(ref _Connection,_numConnection+1);
 						_Connection[_numConnection]=new Connection();
 						_Connection[_numConnection].Set(sid,numPort,rid,patternType);
 						_numConnection++;
@@ -473,7 +479,7 @@ namespace SCFConverter
 					_elements[i].ShapeKind="Lane";
 					// The Lreservoir parameter text holds K first and then the time step, e.g.
 					// "0.001 60" gives m_k=0.001 and TIME_STEP=60. The initial state uses token 1
-					// as the storage.
+					// as the storage, 0 when the element has no initial-state block.
 					sa=_elements[i]._Parameter.Split(new char[]{' ',':'},StringSplitOptions.RemoveEmptyEntries);
 					_elements[i].Property=new VariableKey[2];
 					_elements[i].AddProperty("TIME_STEP","タイムステップ（秒）","DOUBLE",sa[1]);
@@ -481,7 +487,7 @@ namespace SCFConverter
 
 					sa=_elements[i]._InitialSet.Split(new char[]{' ',':'},StringSplitOptions.RemoveEmptyEntries);
 					_elements[i].InitialSet=new VariableKey[1];
-					_elements[i].AddInitialSet("m_storage","初期貯留量(m3)","DOUBLE",sa[1]);
+					_elements[i].AddInitialSet("m_storage","初期貯留量(m3)","DOUBLE",sa.Length > 1 ? sa[1] : "0");
 				}
 				else if(_elements[i]._ClassName.Equals("Kinem")){
 					_elements[i].Model="NormeVikHydrologyKinematicWaveModel";
@@ -545,7 +551,7 @@ namespace SCFConverter
 
 					// KsEdgeFc2dEvp parameters are the time step, two file names, the rainfall
 					// grid origin X/Y and the spacing dx/dy, in that order. The initial state
-					// takes its file name from token 1.
+					// takes its file name from token 1, none when the element has no block.
 					sa=_elements[i]._Parameter.Split(new char[]{' ',':'},StringSplitOptions.RemoveEmptyEntries);
 					_elements[i].AddProperty("TIME_STEP","タイムステップ（秒）","DOUBLE",sa[0]);
 					_elements[i].AddProperty("m_s1file","EdgeConnectionファイル名","STRING",sa[1]);
@@ -557,7 +563,7 @@ namespace SCFConverter
 
 					sa=_elements[i]._InitialSet.Split(new char[]{' ',':'},StringSplitOptions.RemoveEmptyEntries);
 					_elements[i].InitialSet=new VariableKey[3];
-					_elements[i].AddInitialSet("m_edgeDisFileName","エッジの上下端の流量が書かれたファイル名","STRING",sa[1]);
+					_elements[i].AddInitialSet("m_edgeDisFileName","エッジの上下端の流量が書かれたファイル名","STRING",sa.Length > 1 ? sa[1] : "");
 				}
 				else if(_elements[i]._ClassName.Equals("Wtake")){
 					_elements[i].Model="NormeVikHydrologyDivisionPoint";
@@ -791,6 +797,7 @@ namespace SCFConverter
 				words[2] = inp.readWord();
 			} catch(Exception e) {
 				Console.WriteLine(e.StackTrace);
+				inp.Close();
 				return false;
 			}
 
@@ -1181,6 +1188,7 @@ namespace SCFConverter
 				words[3] = inp.readWord();
 			} catch(Exception e) {
 				Console.WriteLine(e.StackTrace);
+				inp.Close();
 				return false;
 			}
 
@@ -1503,10 +1511,9 @@ namespace SCFConverter
 				scffile=args[0];
 				pmtfile=args[1];
 				istfile=args[2];
-				string [] sa=scffile.Split(new char[]{'.'},StringSplitOptions.RemoveEmptyEntries);
-				// The XML name is the token before the last dot of the structure file path, so
+				// The XML name is the structure file path with its extension changed, so
 				// "SCF_1865.dat" gives "SCF_1865.xml".
-				xmlfile=sa[sa.Length-2]+".xml";
+				xmlfile=Path.ChangeExtension(scffile,".xml");
 				if(args[3].Length==8){
 					Year=int.Parse(args[3].Substring(0,4));
 					Month=int.Parse(args[3].Substring(4,2));

@@ -143,6 +143,14 @@ namespace SCFConverter.Tests
 			Assert.Equal("1999-12-31",origin(doc));
 			Assert.Equal("0.002",value(doc,"(Lreservoir)res1-1","m_k"));
 			Assert.Equal("5000",value(doc,"(Lreservoir)res1-1","m_storage"));
+
+			// A dotted folder keeps its whole path.
+			Directory.CreateDirectory(Path.Combine(dir,"run.1"));
+			File.Move(Path.Combine(dir,"model.dat"),Path.Combine(dir,"run.1","model.dat"));
+			output=run(dir,"","run.1/model.dat","params.pmt","state.ist","19991231");
+
+			Assert.Contains("Write Complete XMLFile:run.1/model.xml",output);
+			Assert.True(File.Exists(Path.Combine(dir,"run.1","model.xml")));
 		}
 
 		[Fact]
@@ -169,19 +177,24 @@ namespace SCFConverter.Tests
 		}
 
 		[Fact]
-		public void AFileThatCannotBeReadIsReportedAndKinemStartsAtZeroFlow(){
+		public void AFileThatCannotBeReadIsReportedAndTheModelsStartEmpty(){
+			// The structure file has no [Iterators] header.
 			string dir=modelDir("river",
-				"1 1 0 0 1\n[InputPorts]\n0 I_file rain.txt T\n[Components]\n0 Kinem 1 river1\n[Iterators]\n"+
-				"[OutputPorts]\n0 O_file 0 out.txt T\n[ConditionPorts]\n[ConnectPorts]\nr 0 c 0 rpl 0\nc 0 sp 0 s 0\nz\n",
-				"PMT river file\n{\nKinem river1 1\n800 5 0.02 0.03 2 60 0.5\n1 2 3\n4 5 6\n}\n",null);
+				"1 3 0 0 1\n[InputPorts]\n0 I_file rain.txt T\n[Components]\n0 Kinem 1 river1\n1 Lreservoir 2 res1\n2 KsEdgeFc2dEvp 3 basin1\n"+
+				"[OutputPorts]\n0 O_file 0 out.txt T\n[ConditionPorts]\n[ConnectPorts]\nr 0 c 0 rpl 0\nr 0 c 2 rp 0\nc 2 sp 0 c 1 rp 0\nc 1 sp 0 c 0 rpu 0\nc 0 sp 0 s 0\nz\n",
+				"PMT river file\n{\nKinem river1 1\n800 5 0.02 0.03 2 60 0.5\n1 2 3\n4 5 6\n"+
+				"Lreservoir res1 2\n0.002 60\nKsEdgeFc2dEvp basin1 3\n60 edge.txt perm.txt 100 200 10 20\n}\n",null);
 			string output=run(dir,"","river");
 
 			Assert.Contains("Read Error IstFile:river.ist",output);
+			Assert.DoesNotContain("Read Error ScfFile",output);
 			Assert.Contains("Write Complete XMLFile:river.xml",output);
 			XmlDocument doc=load(Path.Combine(dir,"river.xml"));
 			Assert.Equal("6",value(doc,"(Kinem)river1-1","mZ-2"));
 			Assert.Equal("2",value(doc,"(Kinem)river1-1","mDiv_temp"));
 			Assert.Equal("0",value(doc,"(Kinem)river1-1","mQc-2"));
+			Assert.Equal("0",value(doc,"(Lreservoir)res1-2","m_storage"));
+			Assert.Equal("",value(doc,"(KsEdgeFc2dEvp)basin1-3","m_edgeDisFileName"));
 			Assert.Equal("(I_file)rain.txt-0 > (Kinem)river1-1: ANY, Lateral, 0",connection(doc,0));
 		}
 
