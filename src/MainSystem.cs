@@ -142,7 +142,7 @@ namespace SCFConverter
 			_numInput = numportClass[0];
 			_numOutput= numportClass[4];
 
-			for(i=0;i<5;i++){
+			for(i=0;i<numportClass.Length;i++){
 				numVariable+=numportClass[i];
 			}
 
@@ -311,13 +311,13 @@ namespace SCFConverter
                 			{
 						int sid=0;
 						int rid=0;
-                        			int numPort;
-                        			int patternType;
+                        			int sportindex;
+                        			int rportindex;
 
 						inp.skipWhites();
 						type=inp.readWord();
-						numPort=0;
-						patternType=0;
+						sportindex=0;
+						rportindex=0;
 
 						// A token starting with 'z' ends the connection list. Every other entry is
 						// a sender token followed by a receiver token.
@@ -344,8 +344,8 @@ namespace SCFConverter
 						inp.skipWhites();
 						type=inp.readWord();
 						// The receiver is either 'c' (a component port) or 's' (output port n,
-						// named "output", port 0). Any other letter leaves rid at 0 and numPort at
-						// 0, and the connection is still recorded.
+						// named "output", port 0). Any other letter leaves rid and both port indices
+						// at 0, and the connection is still recorded.
 						switch(type[0]){
 						case 'c':
 							rid=_scfid[0,int.Parse(inp.readWord())];
@@ -354,25 +354,24 @@ namespace SCFConverter
 							if(rid>=numVariable){
 								Console.WriteLine(aScfFile+": Illegal element number: c "+rid);
 							}
-							// AddSendPort's return value is stored as the sender port index and
-							// AddReceivePort's as the receiver index. settingAllModel later reads
-							// them back as _sportid and _rportid.
-							numPort=_elements[sid].AddSendPort(sportname,sportid,rid);
-							patternType=_elements[rid].AddReceivePort(rportname,rportid,sid);
+							// The indices of the two new ports are stored in the connection, and
+							// settingAllModel reads them back as _sportid and _rportid.
+							sportindex=_elements[sid].AddSendPort(sportname,sportid,rid);
+							rportindex=_elements[rid].AddReceivePort(rportname,rportid,sid);
 							break;
 						case 's':
 							rid=_scfid[2,int.Parse(inp.readWord())];
 							if(rid>=numVariable){
 								Console.WriteLine(aScfFile+": Illegal output port number: s "+rid);
 							}
-							numPort=_elements[sid].AddSendPort(sportname,sportid,rid);
-							patternType=_elements[rid].AddReceivePort("output",0,sid);
+							sportindex=_elements[sid].AddSendPort(sportname,sportid,rid);
+							rportindex=_elements[rid].AddReceivePort("output",0,sid);
 							break;
 						}
 
 						if(_numConnection==_Connection.Length) Array.Resize(ref _Connection,_numConnection+1);
 						_Connection[_numConnection]=new Connection();
-						_Connection[_numConnection].Set(sid,numPort,rid,patternType);
+						_Connection[_numConnection].Set(sid,sportindex,rid,rportindex);
 						_numConnection++;
 					}
 				}else{
