@@ -775,10 +775,10 @@ namespace SCFConverter
 		private static bool readParameterFile(string aParameterFile){
 			string word;
 			string name;
-			string kind;
+			string classname;
 			int ID;
 			string temp;
-			int val;
+			int target;
 			string[] words=new string[3];
 
 			OhStreamReader inp=null;
@@ -809,7 +809,7 @@ namespace SCFConverter
 					bool IDExist;
 					int num;
 					temp="";
-					val=-1;
+					target=-1;
 
 					while(true){
 						inp.skipWhites();
@@ -818,12 +818,12 @@ namespace SCFConverter
 						string [] sa=word.Split(new char[]{' ',','},StringSplitOptions.RemoveEmptyEntries);
 
 						if(sa.Length > 0){
-							kind=sa[0];
+							classname=sa[0];
 
 							//ループの終端
-							if(sa.Length==1 && kind.Equals("}")){
-								if(val >= 0){
-									_elements[val]._Parameter=temp;
+							if(sa.Length==1 && classname.Equals("}")){
+								if(target >= 0){
+									_elements[target]._Parameter=temp;
 								}
 								break;
 							}
@@ -851,18 +851,18 @@ namespace SCFConverter
 							}
 							if(IDExist){
 								//validation
-								if(val >= 0){
-									_elements[val]._Parameter=temp;
+								if(target >= 0){
+									_elements[target]._Parameter=temp;
 								}
 								name=sa[1];
 								ID=int.Parse(sa[2]);
-								val=-1;
+								target=-1;
 								temp="";
-								// A header matching no element leaves val at -1, so the lines that
+								// A header matching no element leaves target at -1, so the lines that
 								// follow are collected but then dropped.
 								for(int i=0;i<_numElement;i++){
-									if(_elements[i].isSameObject(name,kind,ID)){
-										val=i;
+									if(_elements[i].isSameObject(name,classname,ID)){
+										target=i;
 										break;
 									}
 								}
@@ -1165,10 +1165,10 @@ namespace SCFConverter
 		private static bool readInitialStateFile(string aInitialStateFile){
 			string word;
 			string name;
-			string kind;
+			string classname;
 			int ID;
 			string temp;
-			int val;
+			int target;
 			string[] words=new string[4];
 
 			OhStreamReader inp=null;
@@ -1198,7 +1198,7 @@ namespace SCFConverter
 					bool IDExist;
 					int num;
 					temp="";
-					val=-1;
+					target=-1;
 
 					while(true){
 						inp.skipWhites();
@@ -1207,12 +1207,12 @@ namespace SCFConverter
 						string [] sa=word.Split(new char[]{' ',','},StringSplitOptions.RemoveEmptyEntries);
 
 						if(sa.Length > 0){
-							kind=sa[0];
+							classname=sa[0];
 
 							//ループの終端
-							if(sa.Length==1 && kind.Equals("}")){
-								if(val >= 0){
-									_elements[val]._InitialSet=temp;
+							if(sa.Length==1 && classname.Equals("}")){
+								if(target >= 0){
+									_elements[target]._InitialSet=temp;
 								}
 								break;
 							}
@@ -1240,16 +1240,16 @@ namespace SCFConverter
 							}
 							if(IDExist){
 								//validation
-								if(val >= 0){
-									_elements[val]._InitialSet=temp;
+								if(target >= 0){
+									_elements[target]._InitialSet=temp;
 								}
 								name=sa[1];
 								ID=int.Parse(sa[2]);
-								val=-1;
+								target=-1;
 								temp="";
 								for(int i=0;i<_numElement;i++){
-									if(_elements[i].isSameObject(name,kind,ID)){
-										val=i;
+									if(_elements[i].isSameObject(name,classname,ID)){
+										target=i;
 										break;
 									}
 								}
