@@ -1046,27 +1046,26 @@ namespace SCFConverter
 					}
 				}
 
-				int[] temp=new int[count];
-				double[] temp2=new double[count];
-				int[] btmOut=new int[count];
+				int[] meanY=new int[count];
+				double[] meanX=new double[count];
 				for(i=0;i<_numComponent;i++){
 					k=_scfid[0,i];
-					int dummy=0;
-					double dummy2=0;
-					int dummy3=0;
+					int sumY=0;
+					double sumX=0;
+					int numReceiver=0;
 					if(_elements[k].X == spacex){
 						for(j=0;j<_elements[k]._numSendPort;j++){
 							l=_elements[k].SendPort[j]._ConnectElement;
 							if(_elements[l]._kind==0){
-								dummy+=_elements[l].Y;
-								dummy2+=_elements[l].X;
-								dummy3++;
+								sumY+=_elements[l].Y;
+								sumX+=_elements[l].X;
+								numReceiver++;
 							}
 						}
-						if(dummy3!=0){
+						if(numReceiver!=0){
 							//counts of the index
-							temp[_elements[k].Y/spacey]=dummy/dummy3;
-							temp2[_elements[k].Y/spacey]=dummy2/dummy3;
+							meanY[_elements[k].Y/spacey]=sumY/numReceiver;
+							meanX[_elements[k].Y/spacey]=sumX/numReceiver;
 						}
 					}
 				}
@@ -1075,39 +1074,39 @@ namespace SCFConverter
 				//大きさが同じ場合，xが小さい方を先にする．
 				for(k=0;k<count-1;k++){
 					for(i=0;i<count-1;i++){
-						if(temp[i]>temp[i+1]){
-							int t=temp[i+1];
-							temp[i+1]=temp[i];
-							temp[i]=t;
-							double st=temp2[i+1];
-							temp2[i+1]=temp2[i];
-							temp2[i]=st;
+						if(meanY[i]>meanY[i+1]){
+							int t=meanY[i+1];
+							meanY[i+1]=meanY[i];
+							meanY[i]=t;
+							double st=meanX[i+1];
+							meanX[i+1]=meanX[i];
+							meanX[i]=st;
 							t=btmOutElement[i+1];
 							btmOutElement[i+1]=btmOutElement[i];
 							btmOutElement[i]=t;
 						}
-						else if(temp[i]==temp[i+1]){
-							if(i<temp[i]){
-								if(temp2[i]<temp2[i+1]){
-									int t=temp[i+1];
-									temp[i+1]=temp[i];
-									temp[i]=t;
-									double st=temp2[i+1];
-									temp2[i+1]=temp2[i];
-									temp2[i]=st;
+						else if(meanY[i]==meanY[i+1]){
+							if(i<meanY[i]){
+								if(meanX[i]<meanX[i+1]){
+									int t=meanY[i+1];
+									meanY[i+1]=meanY[i];
+									meanY[i]=t;
+									double st=meanX[i+1];
+									meanX[i+1]=meanX[i];
+									meanX[i]=st;
 									t=btmOutElement[i+1];
 									btmOutElement[i+1]=btmOutElement[i];
 									btmOutElement[i]=t;
 								}
 							}
 							else{
-								if(temp2[i]>temp2[i+1]){
-									int t=temp[i+1];
-									temp[i+1]=temp[i];
-									temp[i]=t;
-									double st=temp2[i+1];
-									temp2[i+1]=temp2[i];
-									temp2[i]=st;
+								if(meanX[i]>meanX[i+1]){
+									int t=meanY[i+1];
+									meanY[i+1]=meanY[i];
+									meanY[i]=t;
+									double st=meanX[i+1];
+									meanX[i+1]=meanX[i];
+									meanX[i]=st;
 									t=btmOutElement[i+1];
 									btmOutElement[i+1]=btmOutElement[i];
 									btmOutElement[i]=t;
