@@ -493,10 +493,6 @@ namespace SCFConverter
 					_elements[i].FactoryID="NormeVikHydrologyModel.Fctry";
 					_elements[i].ShapeKind="Lane";
 
-					// words is not used further.
-					string []words;
-					words=_elements[i]._Option.Split(new char[]{' ',':'},StringSplitOptions.RemoveEmptyEntries);
-
 					// The Kinem parameters are ordered as L, B, gradient, Manning, Div, time step,
 					// theta, then Div+1 K values and Div+1 Z values. With Div=3, the K values are
 					// at sa[7..10] and the Z values at sa[11..14], so at least 15 tokens are
