@@ -33,7 +33,6 @@ namespace SCFConverter
 			if(aClassName.Equals("KsEdgeFc2dEvp")) return 3;
 			if(aClassName.Equals("Adder")) return 3;
 			if(aClassName.Equals("Wtake")) return 3;
-			if(aClassName.Equals("KsEdgeFc2dEvp")) return 3;
 			if(aClassName.Equals("I_file")) return 10;
 			if(aClassName.Equals("I_file_matrix")) return 11;
 			if(aClassName.Equals("O_file")) return 20;
@@ -1342,7 +1341,7 @@ namespace SCFConverter
 					}
 					txt.WriteEndElement();
 
-					txt.WriteStartElement(McDefine.xml_WIRRING);
+					txt.WriteStartElement(McDefine.xml_WIRING);
 					for(i=0;i<_numConnection;i++){
 						txt.WriteStartElement(McDefine.xml_CONNECTION);
 							txt.WriteAttributeString(McDefine.xml_ID,"",_Connection[i].ID);

@@ -33,7 +33,7 @@ namespace SCFConverter
 		public const string xml_RECEIVE_PORT="ReceivePort";
 		public const string xml_SEND_PORT="SendPort";
 		public const string xml_DIRECTION="Direction";
-		public const string xml_WIRRING="Wiring";
+		public const string xml_WIRING="Wiring";
 		public const string xml_CONNECTION="Connection";
 		public const string xml_FROM="From";
 		public const string xml_TO="To";
