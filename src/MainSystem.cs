@@ -97,7 +97,7 @@ namespace SCFConverter
 			string modelname="";
 			string objname="";
 			string type="";
-			string Parameter="";
+			string option="";
 			int ID=0;
 
 			_numElement=0;
@@ -106,7 +106,7 @@ namespace SCFConverter
 			int i,j,k;
 			int[] numportClass=new int[5];
 			int objid;
-			int numVariable=0;
+			int numPart=0;
 
 			OhStreamReader inp=null;
 
@@ -142,17 +142,17 @@ namespace SCFConverter
 			_numOutput= numportClass[4];
 
 			for(i=0;i<numportClass.Length;i++){
-				numVariable+=numportClass[i];
+				numPart+=numportClass[i];
 			}
 
 			// _scfid maps a section-local index to an _elements index. Row 0 holds components, row
-			// 1 input ports and row 2 output ports. numVariable also counts numportClass[2] and
+			// 1 input ports and row 2 output ports. numPart also counts numportClass[2] and
 			// [3], so the arrays have room beyond the elements actually created.
-			_scfid     =new int[5,numVariable];
-			_elements  =new CalElement[numVariable];
+			_scfid     =new int[5,numPart];
+			_elements  =new CalElement[numPart];
 			// Room is reserved for two connections per counted part. The connection loop grows
 			// the array when a file holds more.
-			_Connection=new Connection[numVariable*2];
+			_Connection=new Connection[numPart*2];
 			_numElement=0;
 
 			//0-入力ポートの情報更新
@@ -206,12 +206,12 @@ namespace SCFConverter
 						objname=inp.readWord();
 						// The rest of the component line is kept verbatim in _Option. The Kinem
 						// and Diver branches of settingAllModel split it later.
-						Parameter=inp.ReadLine();
+						option=inp.ReadLine();
 						_scfid[0,j]=_numElement;
 						_elements[_numElement]=new CalElement();
 						_elements[_numElement].Set(modelname,objname,ID);
 						_elements[_numElement]._kind=0;
-						_elements[_numElement]._Option=Parameter;
+						_elements[_numElement]._Option=option;
 						_numElement++;
 					}
 				}
@@ -328,7 +328,7 @@ namespace SCFConverter
 							sportname="input";
 							sportid=0;
 							// This only prints a message. The element at sid is still used below.
-							if(sid>=numVariable){
+							if(sid>=numPart){
 								Console.WriteLine(aScfFile+": Illegal input port number: r "+sid);
 							}
 						}
@@ -336,7 +336,7 @@ namespace SCFConverter
 							sid=_scfid[0,int.Parse(inp.readWord())];
 							sportname=inp.readWord();
 							sportid=int.Parse(inp.readWord());
-							if(sid>=numVariable){
+							if(sid>=numPart){
 								Console.WriteLine(aScfFile+": Illegal element number: c "+sid);
 							}
 						}
@@ -350,7 +350,7 @@ namespace SCFConverter
 							rid=_scfid[0,int.Parse(inp.readWord())];
 							rportname=inp.readWord();
 							rportid=int.Parse(inp.readWord());
-							if(rid>=numVariable){
+							if(rid>=numPart){
 								Console.WriteLine(aScfFile+": Illegal element number: c "+rid);
 							}
 							// The indices of the two new ports are stored in the connection, and
@@ -360,7 +360,7 @@ namespace SCFConverter
 							break;
 						case 's':
 							rid=_scfid[2,int.Parse(inp.readWord())];
-							if(rid>=numVariable){
+							if(rid>=numPart){
 								Console.WriteLine(aScfFile+": Illegal output port number: s "+rid);
 							}
 							sportindex=_elements[sid].AddSendPort(sportname,sportid,rid);
